@@ -55,12 +55,11 @@ namespace Tests
             }
         }
 
-        /// <summary>Waits, at most ten seconds, for what a program started but did not wait for.</summary>
-        public static bool Eventually(Func<bool> condition)
+        /// <summary>Waits, at most ten seconds, for what a program started but did not wait for; the caller asserts after.</summary>
+        public static void Eventually(Func<bool> condition)
         {
             for (int i = 0; i < 100 && !condition(); i++)
                 Thread.Sleep(100);
-            return condition();
         }
 
         public void Dispose()

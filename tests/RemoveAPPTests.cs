@@ -38,7 +38,7 @@ namespace Tests
 
                 run.Run("RemoveAPP.exe");
 
-                Assert.True(MonoRun.Eventually(() => Names(run, "appx/provisioned").Length == 1), "provisioned apps left: " + string.Join(", ", Names(run, "appx/provisioned")));
+                MonoRun.Eventually(() => Names(run, "appx/provisioned").Length == 1 && Names(run, "store").Length == 1);
                 Assert.Equal(new[] { "Other.App_1.0" }, Names(run, "appx/provisioned"));
                 Assert.Equal(new[] { "Other.App" }, Names(run, "appx/installed"));
                 Assert.Equal(new[] { "oem1.inf" }, Names(run, "store"));
@@ -54,9 +54,10 @@ namespace Tests
 
                 run.Run("RemoveAPP.exe", "-u");
 
-                Assert.True(MonoRun.Eventually(() => Names(run, "store").Length == 1));
-                Assert.Matches(@"^oem\d+\.inf$", Names(run, "store")[0]);
-                Assert.Equal(File.ReadAllText(inf), File.ReadAllText(Directory.GetFiles(run.PathOf("store"))[0]));
+                string[] stored = null;
+                MonoRun.Eventually(() => (stored = Directory.GetFiles(run.PathOf("store"))).Length == 1 && File.ReadAllText(stored[0]) == File.ReadAllText(inf));
+                Assert.Matches(@"^oem\d+\.inf$", Path.GetFileName(Assert.Single(stored)));
+                Assert.Equal(File.ReadAllText(inf), File.ReadAllText(stored[0]));
                 string log = string.Concat(Directory.GetFiles(run.PathOf("eventlog/OutLog"), "*", SearchOption.AllDirectories).Select(File.ReadAllText));
                 Assert.Contains("Update CLV0002 Driver", log);
             }
