@@ -91,9 +91,10 @@ namespace RemoveAPP
             {
                 System.Diagnostics.Process process4 = new System.Diagnostics.Process();
                 process4.StartInfo.FileName = "powershell.exe";
-                // pnputil is run through powershell here, so the INF path must keep its escaped
-                // quotes to survive the spaces in Program Files (x86).
-                process4.StartInfo.Arguments = "pnputil /add-driver \"C:\\Program Files (x86)\\ControlCenter\\AcpiBridge1.inf\" /install";
+                // pnputil is run through powershell here, which strips double quotes from its
+                // command line, so the INF path is in single quotes to keep the spaces and
+                // parentheses of Program Files (x86) inside one literal.
+                process4.StartInfo.Arguments = "pnputil /add-driver 'C:\\Program Files (x86)\\ControlCenter\\AcpiBridge1.inf' /install";
 
                 process4.Start();
                 // This waits at most one second, then logs and pauses whether or not the install
