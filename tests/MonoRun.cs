@@ -49,9 +49,11 @@ namespace Tests
             StartInfo.Arguments = "'" + Path.Combine(AppDomain.CurrentDomain.BaseDirectory, exe) + "' " + arguments;
             using (Process process = Process.Start(StartInfo))
             {
-                string output = process.StandardOutput.ReadToEnd();
-                process.WaitForExit();
-                return output;
+                var output = process.StandardOutput.ReadToEndAsync();
+                // A program that hangs is ended after two minutes, so the test fails instead.
+                if (!process.WaitForExit(120000))
+                    process.Kill();
+                return output.Result;
             }
         }
 

@@ -41,6 +41,8 @@ namespace Tests
         {
             using (MonoRun run = InstallFolder("31252", "0x24A"))
             {
+                // A script whose output is larger than a pipe holds, on both streams.
+                run.Write("CPU/Install.bat", "#!/bin/sh\necho CPU >> ran.txt\nseq 50000\nseq 50000 >&2\n", true);
                 string output = run.Run("ConsoleApp_RunBatch.exe");
 
                 Assert.Equal(new[] { "FnKey", "CC3.0", "Flexikey", "Keyboard", "CPU", "BatteryUtility" }, Ran(run));

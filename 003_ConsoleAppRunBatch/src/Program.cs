@@ -139,9 +139,7 @@ namespace ConsoleApp_RunBatch
                 {
                     System.IO.Directory.CreateDirectory(filePath);
                 }
-                // The stream returned by File.Create is not closed, so the file handle stays open
-                // until the process ends.
-                File.Create(strPath);
+                File.Create(strPath).Close();
             }         
         }
         public static void LaunchFile(string file, string arguments = null)
@@ -165,8 +163,11 @@ namespace ConsoleApp_RunBatch
                     process.StartInfo.Arguments = arguments;
                 }
                 process.Start();
-                // Waits for each script in turn, so scripts never overlap; with both streams
-                // redirected and never read, a script that writes a lot of output can block.
+                // Both redirected streams are drained, so a script that writes a lot of output
+                // cannot block on a full pipe.
+                process.BeginOutputReadLine();
+                process.BeginErrorReadLine();
+                // Waits for each script in turn, so scripts never overlap.
                 process.WaitForExit();
                 process.Dispose();
             }
@@ -289,17 +290,21 @@ namespace ConsoleApp_RunBatch
             try
             {
                 // Returns null if the key is missing; the resulting exception on SetValue is
-                // swallowed, leaving the setting unchanged.
+                // reported below, leaving the setting unchanged.
                 RegistryKey rKey = rKeyLM.OpenSubKey(@"SYSTEM\CurrentControlSet\Services\MEIx64\Parameters", true);
                 rKey.SetValue("PG_DISABLED", 1, RegistryValueKind.DWord);
      
                 // Clean up
-                rKeyLM.Close();
                 rKey.Close();
             }
             // Catching exception  
             catch (Exception Ex)
             {
+                Console.WriteLine("SetPG_DISABLED failed: {0}", Ex.Message);
+            }
+            finally
+            {
+                rKeyLM.Close();
             }
         }
         /// <summary>
