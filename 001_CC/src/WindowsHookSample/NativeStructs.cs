@@ -37,15 +37,14 @@ namespace WindowsHookSample
         public struct KEYBOARDLLHookStruct
         {
             /// <summary>
-            /// The field order and the five 32-bit fields follow the KBDLLHOOKSTRUCT layout. Its
-            /// final field is pointer-sized, so in a 64-bit process an int here does not cover the
-            /// whole native field.
+            /// The field order follows the KBDLLHOOKSTRUCT layout: four 32-bit fields, then the
+            /// pointer-sized extra info.
             /// </summary>
             public int VirtualKeyCode;
             public int ScanCode;
             public int Flags;
             public int Time;
-            public int ExtraInfo;
+            public IntPtr ExtraInfo;
         }
 
         /// <summary>
@@ -61,7 +60,7 @@ namespace WindowsHookSample
             public int MouseData;
             public int Flags;
             public int Time;
-            public int ExtraInfo;
+            public IntPtr ExtraInfo;
         }
 
         /// <summary>
