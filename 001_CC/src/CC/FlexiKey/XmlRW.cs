@@ -19,37 +19,36 @@ namespace CC.FlexiKey
         public static void Save2Xml(List<ProfileInfo> _profileInfo, string filename)
         {
             XmlDocument xmlDoc = new XmlDocument();
-            XmlDeclaration xdMyXmlDeclaration = xmlDoc.CreateXmlDeclaration("1.0", "UTF-8", "yes");
+            XmlDeclaration xmlDeclaration = xmlDoc.CreateXmlDeclaration("1.0", "UTF-8", "yes");
 
-            xmlDoc.AppendChild(xdMyXmlDeclaration);
+            xmlDoc.AppendChild(xmlDeclaration);
             XmlElement root = xmlDoc.CreateElement("root");
 
             xmlDoc.AppendChild(root);
 
-            foreach (ProfileInfo obj in _profileInfo)
+            foreach (ProfileInfo profile in _profileInfo)
             {
-                XmlElement filter = null;
-                Console.WriteLine("Save2Xml Profile_" + obj.ProfileIndex);
+                Console.WriteLine("Save2Xml Profile_" + profile.ProfileIndex);
                 // The element name carries the ProfileIndex, but the loaders ignore the name and
                 // number profiles by their order in the file, so indexes that are not 0, 1, 2...
                 // in list order come back renumbered.
-                filter = xmlDoc.CreateElement("Profile_" + obj.ProfileIndex.ToString());          
-                filter.SetAttribute("Name", obj.ProfileName);
-                filter.SetAttribute("IsSelected", Convert.ToInt32(obj.IsSelected).ToString());
+                XmlElement profileElement = xmlDoc.CreateElement("Profile_" + profile.ProfileIndex);
+                profileElement.SetAttribute("Name", profile.ProfileName);
+                profileElement.SetAttribute("IsSelected", Convert.ToInt32(profile.IsSelected).ToString());
 
                 //儲存最近選擇Profile的位置
-                if (obj.IsSelected == true)
-                    root.SetAttribute("Active", obj.ProfileIndex.ToString());
+                if (profile.IsSelected == true)
+                    root.SetAttribute("Active", profile.ProfileIndex.ToString());
 
-                filter.SetAttribute("CurrentDevice", obj.CurrentDevice.ToString());
-                filter.SetAttribute("IsKbEnable", Convert.ToInt32(obj.IsKbEnable).ToString());
-                filter.SetAttribute("IsMouseEnable", Convert.ToInt32(obj.IsMouseEnable).ToString());
-                filter.SetAttribute("Icon", obj.ProfileIconPath);
-                root.AppendChild(filter);
+                profileElement.SetAttribute("CurrentDevice", profile.CurrentDevice.ToString());
+                profileElement.SetAttribute("IsKbEnable", Convert.ToInt32(profile.IsKbEnable).ToString());
+                profileElement.SetAttribute("IsMouseEnable", Convert.ToInt32(profile.IsMouseEnable).ToString());
+                profileElement.SetAttribute("Icon", profile.ProfileIconPath);
+                root.AppendChild(profileElement);
 
                 int count = 0;
                 int groupNumber = 0;
-                foreach (var objKeyInfo in obj.profileData)
+                foreach (var objKeyInfo in profile.profileData)
                 {
                     // Counted before the UnAssigned skip, so Set_ numbers follow the position in
                     // profileData and have gaps where keys are unassigned; for example, with keys
@@ -59,21 +58,20 @@ namespace CC.FlexiKey
                     if (objKeyInfo.ActionType == KeyGlobal.KeyActionType.UnAssigned)
                         continue;
 
-                    XmlElement filter2 = null;
-                    filter2 = xmlDoc.CreateElement("Set_" + count);
-                    filter2.SetAttribute("Device", Convert.ToString((int)objKeyInfo.Device));
-                    filter2.SetAttribute("KeyCode", objKeyInfo.KeyCode.ToString());
-                    filter2.SetAttribute("UiName", objKeyInfo.KeyName);
-                    filter2.SetAttribute("KeyDisplay", objKeyInfo.KeyDisplay);
+                    XmlElement keyElement = xmlDoc.CreateElement("Set_" + count);
+                    keyElement.SetAttribute("Device", Convert.ToString((int)objKeyInfo.Device));
+                    keyElement.SetAttribute("KeyCode", objKeyInfo.KeyCode.ToString());
+                    keyElement.SetAttribute("UiName", objKeyInfo.KeyName);
+                    keyElement.SetAttribute("KeyDisplay", objKeyInfo.KeyDisplay);
 
-                    filter2.SetAttribute("Action", Convert.ToString((int)objKeyInfo.ActionType));//根據不同的Action決定儲存不同的資訊
+                    keyElement.SetAttribute("Action", Convert.ToString((int)objKeyInfo.ActionType));//根據不同的Action決定儲存不同的資訊
 
-                    filter2.SetAttribute("IsKeypressDelay", Convert.ToInt32(objKeyInfo.IsKeypressDelay).ToString());
+                    keyElement.SetAttribute("IsKeypressDelay", Convert.ToInt32(objKeyInfo.IsKeypressDelay).ToString());
 
-                    filter2.SetAttribute("Tip", objKeyInfo.Tip);
-                    filter2.SetAttribute("CheckBoxName", objKeyInfo.CheckBoxName);
+                    keyElement.SetAttribute("Tip", objKeyInfo.Tip);
+                    keyElement.SetAttribute("CheckBoxName", objKeyInfo.CheckBoxName);
 
-                    filter.AppendChild(filter2);
+                    profileElement.AppendChild(keyElement);
 
 
 
@@ -85,17 +83,16 @@ namespace CC.FlexiKey
                                 // are numbered Index_0, Index_1, and so on.
                                 groupNumber = 0;
 
-                                foreach (MacrokeyContent obj2 in objKeyInfo.MacroKey)
+                                foreach (MacrokeyContent keyContent in objKeyInfo.MacroKey)
                                 {
-                                    XmlElement filter3 = null;
-                                    filter3 = xmlDoc.CreateElement("Index_" + groupNumber);
-                                    filter3.SetAttribute("KeyCode", obj2.KeyCode.ToString());
-                                    filter3.SetAttribute("KeysGroup", obj2.KeysGroup.ToString());
-                                    filter3.SetAttribute("KeyMakeBreak", obj2.KeyMakeBreak.ToString());
-                                    filter3.SetAttribute("KeyDelay", obj2.KeyDelay.ToString());
-                                    filter3.SetAttribute("KeyDisplay", obj2.KeyDisplay);
+                                    XmlElement childElement = xmlDoc.CreateElement("Index_" + groupNumber);
+                                    childElement.SetAttribute("KeyCode", keyContent.KeyCode.ToString());
+                                    childElement.SetAttribute("KeysGroup", keyContent.KeysGroup.ToString());
+                                    childElement.SetAttribute("KeyMakeBreak", keyContent.KeyMakeBreak.ToString());
+                                    childElement.SetAttribute("KeyDelay", keyContent.KeyDelay.ToString());
+                                    childElement.SetAttribute("KeyDisplay", keyContent.KeyDisplay);
                                     ++groupNumber;
-                                    filter2.AppendChild(filter3);
+                                    keyElement.AppendChild(childElement);
                                 }
 
                                 break;
@@ -107,11 +104,10 @@ namespace CC.FlexiKey
                                 groupNumber = 0;
 
                                 {
-                                    XmlElement filter3 = null;
-                                    filter3 = xmlDoc.CreateElement("Index_" + groupNumber);
-                                    filter3.SetAttribute("AppPath", objKeyInfo.AppPath);
-                                    filter3.SetAttribute("AppEventId", objKeyInfo.AppEventId.ToString());
-                                    filter2.AppendChild(filter3);
+                                    XmlElement childElement = xmlDoc.CreateElement("Index_" + groupNumber);
+                                    childElement.SetAttribute("AppPath", objKeyInfo.AppPath);
+                                    childElement.SetAttribute("AppEventId", objKeyInfo.AppEventId.ToString());
+                                    keyElement.AppendChild(childElement);
                                 }
 
                                 break;
@@ -127,76 +123,73 @@ namespace CC.FlexiKey
                                 // so a text action always saves at least two StartKey elements.
                                 if (objKeyInfo.StartKey.Count == 0)
                                 {
-                                    MacrokeyContent keyInfo = new MacrokeyContent();
-                                    keyInfo.KeyCode = 0;
-                                    keyInfo.KeyDelay = 0;
-                                    keyInfo.KeyDisplay = "";
-                                    keyInfo.KeyMakeBreak = KeyGlobal.MakeBreak.KeyMake;
-                                    keyInfo.KeysGroup = 0;
-                                    objKeyInfo.StartKey.Add(keyInfo);
+                                    MacrokeyContent keyMake = new MacrokeyContent();
+                                    keyMake.KeyCode = 0;
+                                    keyMake.KeyDelay = 0;
+                                    keyMake.KeyDisplay = "";
+                                    keyMake.KeyMakeBreak = KeyGlobal.MakeBreak.KeyMake;
+                                    keyMake.KeysGroup = 0;
+                                    objKeyInfo.StartKey.Add(keyMake);
 
-                                    MacrokeyContent keyInfo2 = new MacrokeyContent();
-                                    keyInfo2.KeyCode = 0;
-                                    keyInfo2.KeyDelay = 0;
-                                    keyInfo2.KeyDisplay = "";
-                                    keyInfo2.KeyMakeBreak = KeyGlobal.MakeBreak.KeyBreak;
-                                    keyInfo2.KeysGroup = 0;
-                                    objKeyInfo.StartKey.Add(keyInfo2);
+                                    MacrokeyContent keyBreak = new MacrokeyContent();
+                                    keyBreak.KeyCode = 0;
+                                    keyBreak.KeyDelay = 0;
+                                    keyBreak.KeyDisplay = "";
+                                    keyBreak.KeyMakeBreak = KeyGlobal.MakeBreak.KeyBreak;
+                                    keyBreak.KeysGroup = 0;
+                                    objKeyInfo.StartKey.Add(keyBreak);
                                 }
 
-                                foreach (MacrokeyContent obj2 in objKeyInfo.StartKey)
+                                foreach (MacrokeyContent keyContent in objKeyInfo.StartKey)
                                 {
-                                    XmlElement filter3 = null;
-                                    filter3 = xmlDoc.CreateElement("StartKey");
-                                    filter3.SetAttribute("KeyCode", obj2.KeyCode.ToString());
-                                    filter3.SetAttribute("KeyMakeBreak", obj2.KeyMakeBreak.ToString());
-                                    filter3.SetAttribute("KeyDelay", obj2.KeyDelay.ToString());
-                                    filter3.SetAttribute("KeyDisplay", obj2.KeyDisplay);
-                                    filter2.AppendChild(filter3);
+                                    XmlElement childElement = xmlDoc.CreateElement("StartKey");
+                                    childElement.SetAttribute("KeyCode", keyContent.KeyCode.ToString());
+                                    childElement.SetAttribute("KeyMakeBreak", keyContent.KeyMakeBreak.ToString());
+                                    childElement.SetAttribute("KeyDelay", keyContent.KeyDelay.ToString());
+                                    childElement.SetAttribute("KeyDisplay", keyContent.KeyDisplay);
+                                    keyElement.AppendChild(childElement);
                                     groupNumber++;
                                 }
 
                                 {
-                                    XmlElement filter3 = null;
                                     // The order StartKey, Text, SendKey is the order the loaders
                                     // meet the children in, but they sort the children by name,
                                     // not by position.
-                                    filter3 = xmlDoc.CreateElement("Text");
-                                    filter3.SetAttribute("TextContent", objKeyInfo.TextContent);
+                                    XmlElement childElement = xmlDoc.CreateElement("Text");
+                                    childElement.SetAttribute("TextContent", objKeyInfo.TextContent);
 
-                                    filter2.AppendChild(filter3);
+                                    keyElement.AppendChild(childElement);
                                 }
 
                                 groupNumber = 0;
 
                                 if (objKeyInfo.SendKey.Count == 0)
                                 {
-                                    MacrokeyContent keyInfo = new MacrokeyContent();
-                                    keyInfo.KeyCode = 0;
-                                    keyInfo.KeyDelay = 0;
-                                    keyInfo.KeyDisplay = "";
-                                    keyInfo.KeyMakeBreak = KeyGlobal.MakeBreak.KeyMake;
-                                    keyInfo.KeysGroup = 0;
-                                    objKeyInfo.SendKey.Add(keyInfo);
+                                    MacrokeyContent keyMake = new MacrokeyContent();
+                                    keyMake.KeyCode = 0;
+                                    keyMake.KeyDelay = 0;
+                                    keyMake.KeyDisplay = "";
+                                    keyMake.KeyMakeBreak = KeyGlobal.MakeBreak.KeyMake;
+                                    keyMake.KeysGroup = 0;
+                                    objKeyInfo.SendKey.Add(keyMake);
 
-                                    MacrokeyContent keyInfo2 = new MacrokeyContent();
-                                    keyInfo2.KeyCode = 0;
-                                    keyInfo2.KeyDelay = 0;
-                                    keyInfo2.KeyDisplay = "";
-                                    keyInfo2.KeyMakeBreak = KeyGlobal.MakeBreak.KeyBreak;
-                                    keyInfo2.KeysGroup = 0;
-                                    objKeyInfo.SendKey.Add(keyInfo2);
+                                    MacrokeyContent keyBreak = new MacrokeyContent();
+                                    keyBreak.KeyCode = 0;
+                                    keyBreak.KeyDelay = 0;
+                                    keyBreak.KeyDisplay = "";
+                                    keyBreak.KeyMakeBreak = KeyGlobal.MakeBreak.KeyBreak;
+                                    keyBreak.KeysGroup = 0;
+                                    objKeyInfo.SendKey.Add(keyBreak);
                                 }
 
-                                foreach (MacrokeyContent obj2 in objKeyInfo.SendKey)
+                                foreach (MacrokeyContent keyContent in objKeyInfo.SendKey)
                                 {
-                                    XmlElement filter3 = null;
-                                    filter3 = xmlDoc.CreateElement("SendKey");
-                                    filter3.SetAttribute("KeyCode", obj2.KeyCode.ToString());
-                                    filter3.SetAttribute("KeyMakeBreak", obj2.KeyMakeBreak.ToString());
-                                    filter3.SetAttribute("KeyDelay", obj2.KeyDelay.ToString());
-                                    filter3.SetAttribute("KeyDisplay", obj2.KeyDisplay);
-                                    filter2.AppendChild(filter3);
+                                    XmlElement childElement = xmlDoc.CreateElement("SendKey");
+                                    childElement.SetAttribute("KeyCode", keyContent.KeyCode.ToString());
+                                    childElement.SetAttribute("KeyMakeBreak", keyContent.KeyMakeBreak.ToString());
+                                    childElement.SetAttribute("KeyDelay", keyContent.KeyDelay.ToString());
+                                    childElement.SetAttribute("KeyDisplay", keyContent.KeyDisplay);
+                                    keyElement.AppendChild(childElement);
                                     groupNumber++;
                                 }
 
@@ -231,27 +224,27 @@ namespace CC.FlexiKey
                 for (int i = 0, j = rootList.Count; i < j; i++)
                 {
                     int index = 0;
-                    foreach (XmlNode obj in rootList.Item(i).ChildNodes)
+                    foreach (XmlNode profileNode in rootList.Item(i).ChildNodes)
                     {
-                        ProfileInfo profilePraremeter = new ProfileInfo();
-                        profilePraremeter.ProfileName = obj.Attributes["Name"].Value;
-                        profilePraremeter.IsSelected = Convert.ToBoolean(Convert.ToInt32(obj.Attributes["IsSelected"].Value));
+                        ProfileInfo profile = new ProfileInfo();
+                        profile.ProfileName = profileNode.Attributes["Name"].Value;
+                        profile.IsSelected = Convert.ToBoolean(Convert.ToInt32(profileNode.Attributes["IsSelected"].Value));
 
-                        profilePraremeter.CurrentDevice = Convert.ToInt32(obj.Attributes["CurrentDevice"].Value);
-                        profilePraremeter.IsKbEnable = Convert.ToBoolean(Convert.ToInt32(obj.Attributes["IsKbEnable"].Value));
-                        profilePraremeter.IsMouseEnable = Convert.ToBoolean(Convert.ToInt32(obj.Attributes["IsMouseEnable"].Value));
-                        profilePraremeter.ProfileIconPath = obj.Attributes["Icon"].Value;
+                        profile.CurrentDevice = Convert.ToInt32(profileNode.Attributes["CurrentDevice"].Value);
+                        profile.IsKbEnable = Convert.ToBoolean(Convert.ToInt32(profileNode.Attributes["IsKbEnable"].Value));
+                        profile.IsMouseEnable = Convert.ToBoolean(Convert.ToInt32(profileNode.Attributes["IsMouseEnable"].Value));
+                        profile.ProfileIconPath = profileNode.Attributes["Icon"].Value;
                         // The index comes from the element's position among root's children, not
                         // from the number in its Profile_ name.
-                        profilePraremeter.ProfileIndex = index;
+                        profile.ProfileIndex = index;
                         index++;
-                        Console.WriteLine("LoadXml prfile index=" + profilePraremeter.ProfileIndex);
+                        Console.WriteLine("LoadXml prfile index=" + profile.ProfileIndex);
                         
-                        foreach (XmlNode obj2 in obj.ChildNodes)
+                        foreach (XmlNode keyNode in profileNode.ChildNodes)
                         {
                             // Other child nodes are skipped. This includes comments and whitespace
                             // when whitespace is preserved.
-                            if (obj2.Name.Contains("Set_"))
+                            if (keyNode.Name.Contains("Set_"))
                             {
                                 try
                                 {
@@ -259,17 +252,17 @@ namespace CC.FlexiKey
                                     // Set_ number. Keys that were UnAssigned on save are absent,
                                     // so later keys move up.
                                     KeyInfo keyObj = new KeyInfo();
-                                    keyObj.Device = (KeyGlobal.DeviceType)Convert.ToInt32(obj2.Attributes["Device"].Value);
-                                    keyObj.ActionType = (KeyGlobal.KeyActionType)Convert.ToInt32(obj2.Attributes["Action"].Value);
-                                    keyObj.KeyCode = Convert.ToInt32(obj2.Attributes["KeyCode"].Value);
-                                    keyObj.KeyDisplay = obj2.Attributes["KeyDisplay"].Value;
-                                    keyObj.KeyName = obj2.Attributes["UiName"].Value;
-                                    keyObj.Tip = obj2.Attributes["Tip"].Value;
-                                    keyObj.IsKeypressDelay = Convert.ToBoolean(Convert.ToInt32(obj2.Attributes["IsKeypressDelay"].Value));
-                                    keyObj.CheckBoxName = obj2.Attributes["CheckBoxName"].Value;
+                                    keyObj.Device = (KeyGlobal.DeviceType)Convert.ToInt32(keyNode.Attributes["Device"].Value);
+                                    keyObj.ActionType = (KeyGlobal.KeyActionType)Convert.ToInt32(keyNode.Attributes["Action"].Value);
+                                    keyObj.KeyCode = Convert.ToInt32(keyNode.Attributes["KeyCode"].Value);
+                                    keyObj.KeyDisplay = keyNode.Attributes["KeyDisplay"].Value;
+                                    keyObj.KeyName = keyNode.Attributes["UiName"].Value;
+                                    keyObj.Tip = keyNode.Attributes["Tip"].Value;
+                                    keyObj.IsKeypressDelay = Convert.ToBoolean(Convert.ToInt32(keyNode.Attributes["IsKeypressDelay"].Value));
+                                    keyObj.CheckBoxName = keyNode.Attributes["CheckBoxName"].Value;
 
 
-                                    foreach (XmlNode obj3 in obj2.ChildNodes)
+                                    foreach (XmlNode childNode in keyNode.ChildNodes)
                                     {
                                         // Each child element is read according to the parent's
                                         // Action. With a launch action, a later child overwrites
@@ -278,14 +271,14 @@ namespace CC.FlexiKey
                                         {
                                             case KeyGlobal.KeyActionType.keypress:
                                                 {
-                                                    keyObj.MacroKey = AddMacroKeyData(obj3, keyObj.MacroKey, KeyGlobal.KeyActionType.keypress);
+                                                    keyObj.MacroKey = AddMacroKeyData(childNode, keyObj.MacroKey, KeyGlobal.KeyActionType.keypress);
                                                     break;
                                                 }
 
                                             case KeyGlobal.KeyActionType.launch:
                                                 {
-                                                    keyObj.AppPath = obj3.Attributes["AppPath"].Value;
-                                                    keyObj.AppEventId = Convert.ToInt32(obj3.Attributes["AppEventId"].Value);
+                                                    keyObj.AppPath = childNode.Attributes["AppPath"].Value;
+                                                    keyObj.AppEventId = Convert.ToInt32(childNode.Attributes["AppEventId"].Value);
                                                     break;
                                                 }
 
@@ -294,14 +287,14 @@ namespace CC.FlexiKey
                                                     // The name tests use Contains, so an element named
                                                     // Text matches only the TextContent branch, and
                                                     // StartKey or SendKey does not match "Text".
-                                                    if (obj3.Name.Contains("StartKey"))
-                                                        keyObj.StartKey = AddMacroKeyData(obj3, keyObj.StartKey, KeyGlobal.KeyActionType.text);
+                                                    if (childNode.Name.Contains("StartKey"))
+                                                        keyObj.StartKey = AddMacroKeyData(childNode, keyObj.StartKey, KeyGlobal.KeyActionType.text);
 
-                                                    if (obj3.Name.Contains("Text"))
-                                                        keyObj.TextContent = obj3.Attributes["TextContent"].Value;
+                                                    if (childNode.Name.Contains("Text"))
+                                                        keyObj.TextContent = childNode.Attributes["TextContent"].Value;
 
-                                                    if (obj3.Name.Contains("SendKey"))
-                                                        keyObj.SendKey = AddMacroKeyData(obj3, keyObj.SendKey, KeyGlobal.KeyActionType.text);
+                                                    if (childNode.Name.Contains("SendKey"))
+                                                        keyObj.SendKey = AddMacroKeyData(childNode, keyObj.SendKey, KeyGlobal.KeyActionType.text);
 
                                                     break;
                                                 }
@@ -310,7 +303,7 @@ namespace CC.FlexiKey
                                     // Added only after every attribute and child has parsed; any
                                     // exception in between is swallowed by the empty catch and the
                                     // key is dropped.
-                                    profilePraremeter.profileData.Add(keyObj);
+                                    profile.profileData.Add(keyObj);
                                 }
                                 catch
                                 {
@@ -321,7 +314,7 @@ namespace CC.FlexiKey
 
                         }
 
-                        _profileInfo.Add(profilePraremeter);
+                        _profileInfo.Add(profile);
                     }
                 }
             }
@@ -348,51 +341,51 @@ namespace CC.FlexiKey
             {
                 #region profile
                 int index = 0;
-                foreach (XmlNode obj in rootList.Item(i).ChildNodes)
+                foreach (XmlNode profileNode in rootList.Item(i).ChildNodes)
                 {
                     // Counts every profile, including unselected ones, so the index matches the
                     // one LoadXml assigns.
                     int profileIndex = index++;
-                    bool isSelected = Convert.ToBoolean(Convert.ToInt32(obj.Attributes["IsSelected"].Value));
+                    bool isSelected = Convert.ToBoolean(Convert.ToInt32(profileNode.Attributes["IsSelected"].Value));
                     if (isSelected == false)
                         continue;
 
-                    profileInfo.ProfileName = obj.Attributes["Name"].Value;
+                    profileInfo.ProfileName = profileNode.Attributes["Name"].Value;
                     profileInfo.IsSelected = isSelected;
-                    profileInfo.ProfileIconPath = obj.Attributes["Icon"].Value;
+                    profileInfo.ProfileIconPath = profileNode.Attributes["Icon"].Value;
                     profileInfo.ProfileIndex = profileIndex;
                     Console.WriteLine("LoadActiveProfile prfile index=" + profileInfo.ProfileIndex);
-                    profileInfo.CurrentDevice = Convert.ToInt32(obj.Attributes["CurrentDevice"].Value);
-                    profileInfo.IsKbEnable = Convert.ToBoolean(Convert.ToInt32(obj.Attributes["IsKbEnable"].Value));
-                    profileInfo.IsMouseEnable = Convert.ToBoolean(Convert.ToInt32(obj.Attributes["IsMouseEnable"].Value));
+                    profileInfo.CurrentDevice = Convert.ToInt32(profileNode.Attributes["CurrentDevice"].Value);
+                    profileInfo.IsKbEnable = Convert.ToBoolean(Convert.ToInt32(profileNode.Attributes["IsKbEnable"].Value));
+                    profileInfo.IsMouseEnable = Convert.ToBoolean(Convert.ToInt32(profileNode.Attributes["IsMouseEnable"].Value));
 
                     // Unlike LoadXml, every child is treated as a key entry, with no Set_ name
                     // check and no per-key catch. A malformed or non-element child throws out of
                     // the method. Device, UiName and CheckBoxName are not read.
-                    foreach (XmlNode obj2 in obj.ChildNodes)
+                    foreach (XmlNode keyNode in profileNode.ChildNodes)
                     {
                         KeyInfo keyInfo = new KeyInfo();
 
-                        keyInfo.ActionType = (KeyGlobal.KeyActionType)Convert.ToInt32(obj2.Attributes["Action"].Value);
-                        keyInfo.IsKeypressDelay = Convert.ToBoolean(Convert.ToInt32(obj2.Attributes["IsKeypressDelay"].Value));
-                        keyInfo.KeyCode = Convert.ToInt32(obj2.Attributes["KeyCode"].Value);
-                        keyInfo.KeyDisplay = obj2.Attributes["KeyDisplay"].Value;
-                        keyInfo.Tip = obj2.Attributes["Tip"].Value;
+                        keyInfo.ActionType = (KeyGlobal.KeyActionType)Convert.ToInt32(keyNode.Attributes["Action"].Value);
+                        keyInfo.IsKeypressDelay = Convert.ToBoolean(Convert.ToInt32(keyNode.Attributes["IsKeypressDelay"].Value));
+                        keyInfo.KeyCode = Convert.ToInt32(keyNode.Attributes["KeyCode"].Value);
+                        keyInfo.KeyDisplay = keyNode.Attributes["KeyDisplay"].Value;
+                        keyInfo.Tip = keyNode.Attributes["Tip"].Value;
 
-                        foreach (XmlNode obj3 in obj2.ChildNodes)
+                        foreach (XmlNode childNode in keyNode.ChildNodes)
                         {
                             switch (keyInfo.ActionType)
                             {
                                 case KeyGlobal.KeyActionType.keypress:
                                     {
-                                        keyInfo.MacroKey = AddMacroKeyData(obj3, keyInfo.MacroKey, KeyGlobal.KeyActionType.keypress);
+                                        keyInfo.MacroKey = AddMacroKeyData(childNode, keyInfo.MacroKey, KeyGlobal.KeyActionType.keypress);
                                         break;
                                     }
 
                                 case KeyGlobal.KeyActionType.launch:
                                     {
-                                        keyInfo.AppPath = obj3.Attributes["AppPath"].Value;
-                                        keyInfo.AppEventId = Convert.ToInt32(obj3.Attributes["AppEventId"].Value);
+                                        keyInfo.AppPath = childNode.Attributes["AppPath"].Value;
+                                        keyInfo.AppEventId = Convert.ToInt32(childNode.Attributes["AppEventId"].Value);
                                         break;
                                     }
 
@@ -400,14 +393,14 @@ namespace CC.FlexiKey
                                     {
                                         // Matches "Start" rather than "StartKey", so any child
                                         // name containing "Start" is parsed as a start key.
-                                        if (obj3.Name.Contains("Start"))
-                                            keyInfo.StartKey = AddMacroKeyData(obj3, keyInfo.StartKey, KeyGlobal.KeyActionType.text);
+                                        if (childNode.Name.Contains("Start"))
+                                            keyInfo.StartKey = AddMacroKeyData(childNode, keyInfo.StartKey, KeyGlobal.KeyActionType.text);
 
-                                        if (obj3.Name.Contains("Text"))
-                                            keyInfo.TextContent = obj3.Attributes["TextContent"].Value;
+                                        if (childNode.Name.Contains("Text"))
+                                            keyInfo.TextContent = childNode.Attributes["TextContent"].Value;
 
-                                        if (obj3.Name.Contains("SendKey"))
-                                            keyInfo.SendKey = AddMacroKeyData(obj3, keyInfo.SendKey, KeyGlobal.KeyActionType.text);
+                                        if (childNode.Name.Contains("SendKey"))
+                                            keyInfo.SendKey = AddMacroKeyData(childNode, keyInfo.SendKey, KeyGlobal.KeyActionType.text);
 
                                         break;
                                     }
@@ -469,9 +462,9 @@ namespace CC.FlexiKey
                 XmlDocument xmlDoc = new XmlDocument();
                 xmlDoc.Load(filename);
                 XmlNodeList rootList = xmlDoc.SelectNodes("root");
-                foreach (XmlNode obj in rootList.Item(0).ChildNodes)
+                foreach (XmlNode node in rootList.Item(0).ChildNodes)
                 {
-                    value = obj.Attributes[strKey].Value;
+                    value = node.Attributes[strKey].Value;
                 }
             }
             catch (NullReferenceException)
