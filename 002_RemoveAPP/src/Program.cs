@@ -46,7 +46,7 @@ namespace RemoveAPP
         {
             try
             {
-                var process1 = new System.Diagnostics.Process()
+                var removePackageProcess = new System.Diagnostics.Process()
                 {
                     StartInfo = new System.Diagnostics.ProcessStartInfo()
                     {
@@ -58,13 +58,13 @@ namespace RemoveAPP
                     }
 
                 };
-                process1.Start();
-                process1.WaitForExit();
+                removePackageProcess.Start();
+                removePackageProcess.WaitForExit();
                 // The short pause separates the per-user removal from the provisioned-package
                 // removal, which is run online against the current image.
                 System.Threading.Thread.Sleep(500);
 
-                var process2 = new System.Diagnostics.Process()
+                var removeProvisionedProcess = new System.Diagnostics.Process()
                 {
                     StartInfo = new System.Diagnostics.ProcessStartInfo()
                     {
@@ -76,7 +76,7 @@ namespace RemoveAPP
                     }
 
                 };
-                process2.Start();
+                removeProvisionedProcess.Start();
             }
             catch (Exception ex)
             {
@@ -89,17 +89,17 @@ namespace RemoveAPP
         {
             try
             {
-                System.Diagnostics.Process process4 = new System.Diagnostics.Process();
-                process4.StartInfo.FileName = "powershell.exe";
+                System.Diagnostics.Process process = new System.Diagnostics.Process();
+                process.StartInfo.FileName = "powershell.exe";
                 // pnputil is run through powershell here, which strips double quotes from its
                 // command line, so the INF path is in single quotes to keep the spaces and
                 // parentheses of Program Files (x86) inside one literal.
-                process4.StartInfo.Arguments = "pnputil /add-driver 'C:\\Program Files (x86)\\ControlCenter\\AcpiBridge1.inf' /install";
+                process.StartInfo.Arguments = "pnputil /add-driver 'C:\\Program Files (x86)\\ControlCenter\\AcpiBridge1.inf' /install";
 
-                process4.Start();
+                process.Start();
                 // This waits at most one second, then logs and pauses whether or not the install
                 // has finished.
-                process4.WaitForExit(1000);
+                process.WaitForExit(1000);
                 WriteDbgLog2Outlog("Update CLV0002 Driver");
                 System.Threading.Thread.Sleep(2000);
             }
@@ -117,32 +117,32 @@ namespace RemoveAPP
         {
             string infName = "";
             //enum-devices / instanceid "ACPI\CLV0002\1"
-            System.Diagnostics.Process process5 = new System.Diagnostics.Process();
-            process5.StartInfo.FileName = "pnputil";
-            process5.StartInfo.CreateNoWindow = true;
-            process5.StartInfo.UseShellExecute = false;
-            process5.StartInfo.RedirectStandardOutput = true;
-            process5.StartInfo.Arguments = "/enum-devices /instanceid \"ACPI\\CLV0002\\1\"";
+            System.Diagnostics.Process enumProcess = new System.Diagnostics.Process();
+            enumProcess.StartInfo.FileName = "pnputil";
+            enumProcess.StartInfo.CreateNoWindow = true;
+            enumProcess.StartInfo.UseShellExecute = false;
+            enumProcess.StartInfo.RedirectStandardOutput = true;
+            enumProcess.StartInfo.Arguments = "/enum-devices /instanceid \"ACPI\\CLV0002\\1\"";
 
-            process5.Start();
+            enumProcess.Start();
 
             // Every space-separated token of the pnputil output that contains "oem" overwrites
             // infName, so the last match wins. "oem12.inf" becomes "oem12" + ".inf". With no match
             // infName stays empty and the delete command gets no INF name.
-            foreach (var i in process5.StandardOutput.ReadToEnd().Split(' '))
+            foreach (var token in enumProcess.StandardOutput.ReadToEnd().Split(' '))
             {
-                if (i.ToLower().Contains("oem"))
+                if (token.ToLower().Contains("oem"))
                 {
-                    infName = i.Split('.')[0] + ".inf";
+                    infName = token.Split('.')[0] + ".inf";
                 }
             }
 
-            process5.WaitForExit();
+            enumProcess.WaitForExit();
             System.Threading.Thread.Sleep(300);
 
             // This runs only after the enumeration process has exited, because the published INF
             // name has to be known before pnputil can delete it by its full name.
-            System.Diagnostics.Process process6 = new System.Diagnostics.Process()
+            System.Diagnostics.Process deleteProcess = new System.Diagnostics.Process()
             {
                 StartInfo = new System.Diagnostics.ProcessStartInfo()
                 {
@@ -154,7 +154,7 @@ namespace RemoveAPP
                 }
 
             };
-            process6.Start();
+            deleteProcess.Start();
         }
         public static void Delete_CLV0002()
         {
@@ -162,16 +162,16 @@ namespace RemoveAPP
             string oemInf = "";
             try
             {
-                System.Diagnostics.Process process4 = new System.Diagnostics.Process();
-                process4.StartInfo.CreateNoWindow = true;
-                process4.StartInfo.RedirectStandardOutput = true;
-                process4.StartInfo.UseShellExecute = false;
+                System.Diagnostics.Process process = new System.Diagnostics.Process();
+                process.StartInfo.CreateNoWindow = true;
+                process.StartInfo.RedirectStandardOutput = true;
+                process.StartInfo.UseShellExecute = false;
 
                 // enum oem driver
-                process4.StartInfo.FileName = "powershell.exe";
-                process4.StartInfo.Arguments = "pnputil -e > .\\oemInf.txt";
-                process4.Start();
-                process4.WaitForExit(3000);
+                process.StartInfo.FileName = "powershell.exe";
+                process.StartInfo.Arguments = "pnputil -e > .\\oemInf.txt";
+                process.Start();
+                process.WaitForExit(3000);
                 WriteDbgLog2Outlog("enum OEM driver to oem.txt");
                 System.Threading.Thread.Sleep(4000);
 
@@ -203,45 +203,45 @@ namespace RemoveAPP
                 else
                 {
                     //remove device
-                    process4.StartInfo.FileName = "powershell.exe";
-                    process4.StartInfo.Arguments = "pnputil /remove-device \"ACPI\\CLV0002\\1\"";
-                    process4.Start();
-                    process4.WaitForExit(1000);
+                    process.StartInfo.FileName = "powershell.exe";
+                    process.StartInfo.Arguments = "pnputil /remove-device \"ACPI\\CLV0002\\1\"";
+                    process.Start();
+                    process.WaitForExit(1000);
                     WriteDbgLog2Outlog("Remove CLV0002 Device");
                     System.Threading.Thread.Sleep(2000);
 
                     //remove driver
-                    process4.StartInfo.FileName = "powershell.exe";
+                    process.StartInfo.FileName = "powershell.exe";
                     // The name is wrapped in single quotes for powershell, and each embedded quote
                     // is doubled so it stays inside the literal.
-                    process4.StartInfo.Arguments = "pnputil -f -d '" + oemInf.Replace("'", "''") + "'";
-                    process4.Start();
-                    process4.WaitForExit(1000);
+                    process.StartInfo.Arguments = "pnputil -f -d '" + oemInf.Replace("'", "''") + "'";
+                    process.Start();
+                    process.WaitForExit(1000);
                     WriteDbgLog2Outlog("Remove CLV0002 Device");
                     System.Threading.Thread.Sleep(2000);
 
                     //scan devices
-                    process4.StartInfo.FileName = "powershell.exe";
-                    process4.StartInfo.Arguments = "pnputil /scan-devices";
-                    process4.Start();
-                    process4.WaitForExit(1000);
+                    process.StartInfo.FileName = "powershell.exe";
+                    process.StartInfo.Arguments = "pnputil /scan-devices";
+                    process.Start();
+                    process.WaitForExit(1000);
                     WriteDbgLog2Outlog("Rescan Devices");
                     System.Threading.Thread.Sleep(2000);
                 }
 
                 //delete oem inf
-                process4.StartInfo.FileName = "powershell.exe";
-                process4.StartInfo.Arguments = "Remove-Item -Path .\\oemInf.txt";
-                process4.Start();
-                process4.WaitForExit(1000);
+                process.StartInfo.FileName = "powershell.exe";
+                process.StartInfo.Arguments = "Remove-Item -Path .\\oemInf.txt";
+                process.Start();
+                process.WaitForExit(1000);
                 WriteDbgLog2Outlog("Delete oem.txt.");
                 System.Threading.Thread.Sleep(2000);
 
                 //Remove DCHU
-                process4.StartInfo.FileName = "powershell.exe";
-                process4.StartInfo.Arguments = "Remove-Item  -Recurse \"..\\DCHU\"";
-                process4.Start();
-                process4.WaitForExit(1000);
+                process.StartInfo.FileName = "powershell.exe";
+                process.StartInfo.Arguments = "Remove-Item  -Recurse \"..\\DCHU\"";
+                process.Start();
+                process.WaitForExit(1000);
                 WriteDbgLog2Outlog("Delete DCHU, Done");
                 System.Threading.Thread.Sleep(2000);
             }
@@ -259,10 +259,10 @@ namespace RemoveAPP
 
             // Entries are written under the PowerBIOSServer_Out source to OutLog, which must
             // already be registered for the write to succeed.
-            System.Diagnostics.EventLog eventLog4 = new System.Diagnostics.EventLog();
-            eventLog4.Source = "PowerBIOSServer_Out";
-            eventLog4.Log = "OutLog";
-            eventLog4.WriteEntry(log);
+            System.Diagnostics.EventLog eventLog = new System.Diagnostics.EventLog();
+            eventLog.Source = "PowerBIOSServer_Out";
+            eventLog.Log = "OutLog";
+            eventLog.WriteEntry(log);
 
             return true;
         }
