@@ -22,8 +22,7 @@ namespace ConsoleApp_RunBatch
 
         public static int GetDCHU_Data(int command, ref int data)
         {
-            int resultVal = GetDCHU_Data_Integer(Convert.ToInt32(command), ref data);
-            return resultVal;
+            return GetDCHU_Data_Integer(command, ref data);
         }
 
         /// <summary>
@@ -36,14 +35,12 @@ namespace ConsoleApp_RunBatch
             int command = Convert.ToInt32(strData);
             byte[] buffer = new byte[256];
             buffer[0] = Convert.ToByte(strData);
-            int resultVal = SetDCHU_Data(command, buffer);
-            return resultVal;
+            return SetDCHU_Data(command, buffer);
         }
 
         public static int GetDCHU_Data(int command, ref byte buffer)
         {
-            int resultVal = GetDCHU_Data_Buffer(command, ref buffer);
-            return resultVal;
+            return GetDCHU_Data_Buffer(command, ref buffer);
         }
 
         /// <summary>

@@ -53,8 +53,8 @@ namespace ConsoleApp_RunBatch
             int data = 0;
             // The value read into command is never used afterwards; only the read itself happens
             // here.
-            int resultValue = GetDCHU_Data(70, ref command);
-            resultValue = GetDCHU_Data(16, ref data);
+            GetDCHU_Data(70, ref command);
+            GetDCHU_Data(16, ref data);
             System.Console.WriteLine("WMI16 = " + data);
             // Little-endian bytes of the bitmask, e.g. data = 0x01E2 gives byteArray[0] = 0xE2,
             // byteArray[1] = 0x01.
@@ -204,15 +204,14 @@ namespace ConsoleApp_RunBatch
         /// </summary>
         public static async void LaunchFNKey()
         {
-            string typeed = "clevofnkey:";
-            Uri uri = new Uri(typeed);
+            Uri uri = new Uri("clevofnkey:");
 
             // Launch the URI.
             var options = new LauncherOptions();
             // Skips app-URI handlers so the custom scheme goes to the registered app.
             options.IgnoreAppUriHandlers = true;
 
-            bool success = await Launcher.LaunchUriAsync(uri, options);
+            await Launcher.LaunchUriAsync(uri, options);
         }
         public static string GetAppName(int arrayPosition)
         {
@@ -336,7 +335,7 @@ namespace ConsoleApp_RunBatch
             // create Powershell runspace
             using (PowerShell PowerShellInstance = PowerShell.Create())
             {
-                System.Console.WriteLine(@"add-appxpackage " + file.ToString());
+                System.Console.WriteLine(@"add-appxpackage " + file);
                 // Passing the path as a parameter rather than a script string keeps spaces or
                 // quotes in it from being parsed as script.
                 PowerShellInstance.AddCommand("Add-AppxPackage").AddParameter("Path", file);
